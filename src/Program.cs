@@ -97,7 +97,7 @@ namespace dnsping
                                                                 false,
                                                                 MyApp.m_recursion_desired, 
                                                                 false, 0, 
-                                                                DnsHeader.Rcode.NO_ERROR,
+                                                                DnsHeader.Rcode.OK,
                                                                 1,
                                                                 0,
                                                                 0,
@@ -144,13 +144,13 @@ namespace dnsping
                 }
                 catch (SocketException se)
                 {
-                    // 10060 is the Windows timeout error code and 10054 connection reset, for
-                    // instance after an ICMP port unreachable.
-                    if (se.ErrorCode == 10060)
+                    // SocketErrorCode uses the Windows numbering on every platform: 10060 is a
+                    // timeout and 10054 connection reset, on Windows for instance after an ICMP port unreachable.
+                    if (se.SocketErrorCode == SocketError.TimedOut)
                     {
                         if (!MyApp.m_quiet) Console.WriteLine("No reply from {0} for {1} - Connection timed out.", MyApp.m_unhandled_params[1], MyApp.m_unhandled_params[0]);
                     }
-                    else if (se.ErrorCode == 10054)
+                    else if (se.SocketErrorCode == SocketError.ConnectionReset)
                     {
                         if (!MyApp.m_quiet) Console.WriteLine("No reply from {0} for {1} - Connection reset by peer.", MyApp.m_unhandled_params[1], MyApp.m_unhandled_params[0]);
                     }

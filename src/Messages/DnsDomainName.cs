@@ -42,9 +42,9 @@ namespace dnsping.Messages
                 this.PrependLabel(label);
             }
 
-            // A name without a trailing dot still gets its terminating empty label here; for ""
-            // the split already produced it.
-            if (domain.CompareTo("") != 0)
+            // A name without a trailing dot still gets its terminating empty label here; for "" or
+            // a name ending in "." the split already produced it.
+            if ((domain.CompareTo("") != 0) && !domain.EndsWith("."))
             {
                 this.PrependLabel(new DnsLabel(""));
             }

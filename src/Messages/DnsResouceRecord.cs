@@ -51,7 +51,7 @@ namespace dnsping.Messages
 			bs.Write(IPAddress.HostToNetworkOrder(Convert.ToInt16(m_type)));
 			bs.Write(IPAddress.HostToNetworkOrder(Convert.ToInt16(m_class)));
 			bs.Write(IPAddress.HostToNetworkOrder(m_ttl));
-			bs.Write(IPAddress.HostToNetworkOrder((Int32)Convert.ToUInt16(m_rdlength)));
+			bs.Write(IPAddress.HostToNetworkOrder(m_rdlength));
 			bs.Write(byteRData);
 			bs.Close();
 			ms.Close();
