@@ -76,9 +76,8 @@ namespace dnsping
             DateTime response;
             TimeSpan timeSpan;
 
-            // Int16 counters limit the run to 32767 queries.
-            Int16 qSended = 0;
-            Int16 qReceived = 0;
+            int qSended = 0;
+            int qReceived = 0;
             
             Double spanTimeAcumulado = 0;
             // Start at the extremes so the first reply sets both min and max.
@@ -88,10 +87,11 @@ namespace dnsping
             if (!MyApp.m_quiet)
                 Console.WriteLine("\nDnsping {0}\n", MyApp.m_unhandled_params[1]);
 
-            for (Int16 c = 0; c < MyApp.m_count; c++)
+            for (int c = 0; c < MyApp.m_count; c++)
             {
-                // The loop index is used as the message id, so each query gets its own id.
-                DnsHeader dh = new DnsHeader(c, true, 
+                // The loop index is used as the message id, so each query gets its own id (its low
+                // 16 bits past 32767).
+                DnsHeader dh = new DnsHeader((Int16)c, false, 
                                                                 DnsHeader.Opcode.QUERY, 
                                                                 false, 
                                                                 false,
@@ -114,6 +114,10 @@ namespace dnsping
                 try
                 {
                     Byte[] ba = udpClient.Receive(ref dns_endpoint);
+
+                    // A late reply to an earlier query carries another id and is dropped.
+                    while ((Int16)((ba[0] << 8) | ba[1]) != dh.ID)
+                        ba = udpClient.Receive(ref dns_endpoint);
 
                     response = DateTime.Now;
 
@@ -177,7 +181,7 @@ namespace dnsping
         /// Prints the totals; loss percent and average are computed only when at least one reply
         /// came back, to avoid dividing by zero.
         /// </summary>
-        private static void MostrarEstadisticas(Program MyApp, Int16 enviados, Int16 recibidos, Double spanTimeAcumulado, Single spanMin, Single spanMax)
+        private static void MostrarEstadisticas(Program MyApp, int enviados, int recibidos, Double spanTimeAcumulado, Single spanMin, Single spanMax)
         {
             if (!MyApp.m_quiet)
                 Console.WriteLine();

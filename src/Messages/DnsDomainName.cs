@@ -85,7 +85,7 @@ namespace dnsping.Messages
             Compresor = br.ReadByte();
 
             // A first byte with both top bits set is a two-byte compression pointer; anything else
-            // is read as a name of length one byte.
+            // starts a name written as labels.
             if ((Compresor & 0xc0) == 0xc0)
             {
                 // Step back so the pointer can be read as one 16-bit value.
@@ -123,9 +123,13 @@ namespace dnsping.Messages
             }
             else
             {
-                // Only a first byte without the pointer bits gets here; it is counted as one byte
-                // read.
-                return new DnsDomainName("") { RealReadedByteFromBuffer = 1 };
+                // Only a first byte without the pointer bits gets here; the labels (up to the zero
+                // byte or a pointer) are read from it and the stream moves past the bytes they used.
+                m.Position -= 1;
+                long start = m.Position;
+                DnsDomainName dn = new DnsDomainName(br.ReadBytes((int)(m.Length - start)), full_buffer, followed_offsets);
+                m.Position = start + dn.RealReadedByteFromBuffer;
+                return dn;
             }             
 
         }

@@ -36,10 +36,10 @@ namespace dnsping.Messages
 			BinaryWriter bw = new BinaryWriter(m);
 
 			// Creamos un Int16 donde pondremos los flags
-			// y copiaremos tal cual está almacenado, pues
-			// como los flags están en Big-endian no hay que hacer
-			// ninguna trasformación
-			bw.Write(Convert.ToInt16(m_BitVector.Data));
+			// (el cast conserva los bits aunque QR lo deje negativo)
+			// y lo pasamos a Big-endian, pues BinaryWriter
+			// escribe en Little-endian
+			bw.Write(IPAddress.HostToNetworkOrder((Int16)m_BitVector.Data));
 			bw.Close();
 			m.Close();
 
@@ -64,7 +64,7 @@ namespace dnsping.Messages
 
 			// Pasamos el big-endian a Little-endian por ser la 
 			// representación natural de BitVector
-			Int16 value = IPAddress.NetworkToHostOrder(br.ReadInt16());
+			UInt16 value = (UInt16)IPAddress.NetworkToHostOrder(br.ReadInt16());
 
 			br.Close();
 			m.Close();
@@ -168,11 +168,11 @@ namespace dnsping.Messages
 			{
 				if (value == true)
 				{
-					Query = true;
+					Response = true;
 				}
 				else
 				{
-					Response = true;
+					Query = true;
 				}
 			}
 		}

@@ -100,12 +100,11 @@ namespace dnsping.Messages
 				if(m_dn != null)
 				{
 					// The root name is a single zero byte on the wire. Any other name read here is
-					// counted as a 2-byte pointer.
+					// counted by the bytes it took: 2 for a pointer, more for labels before it.
 					if(m_dn.ToString().CompareTo("<ROOT>") == 0) {
 						m_dn_len = 1;
 					} else { 
-						m_dn_len = 2;	// we just read the 2-byte compressed name. we need to increment
-										// the stream counters past it
+						m_dn_len = m_dn.RealReadedByteFromBuffer;	// the stream counters are already past it
 					}
 				}
 			}

@@ -273,7 +273,7 @@ namespace dnsping.Messages
 			return tmp;
 		}
 
-		public byte BufferLength
+		public int BufferLength
 		{
 			get
 			{
@@ -285,7 +285,7 @@ namespace dnsping.Messages
 				}
 				else
 				{
-					return (byte)(m_length + 1);
+					return m_length + 1;
 				}
 
 			}

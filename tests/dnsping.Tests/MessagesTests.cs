@@ -10,7 +10,7 @@ namespace dnsping.Tests
         private static DnsMessages Query(RRQTypes type)
         {
             DnsMessages m = new DnsMessages();
-            m.Header = new DnsHeader(7, true, DnsHeader.Opcode.QUERY, false, false, true, false, 0, DnsHeader.Rcode.OK, 1, 0, 0, 0);
+            m.Header = new DnsHeader(7, false, DnsHeader.Opcode.QUERY, false, false, true, false, 0, DnsHeader.Rcode.OK, 1, 0, 0, 0);
             m.Question = new DnsQuestion(new DnsDomainName("example.test"), type, RRQClass.IN);
             return m;
         }
@@ -29,7 +29,7 @@ namespace dnsping.Tests
         public void ComposesAMessageWithRecords()
         {
             DnsMessages m = new DnsMessages();
-            m.Header = new DnsHeader(7, false, DnsHeader.Opcode.QUERY, true, false, false, false, 0, DnsHeader.Rcode.OK, 1, 1, 0, 0);
+            m.Header = new DnsHeader(7, true, DnsHeader.Opcode.QUERY, true, false, false, false, 0, DnsHeader.Rcode.OK, 1, 1, 0, 0);
             m.Question = new DnsQuestion(new DnsDomainName("example.test"), RRQTypes.A, RRQClass.IN);
             m.AnswerAdd = new DnsResouceRecord(new DnsDomainName("example.test"), RRTypes.A, RRClass.IN, 60, 4, new DnsRDataA("192.0.2.1"));
             byte[] name = { 7, (byte)'e', (byte)'x', (byte)'a', (byte)'m', (byte)'p', (byte)'l', (byte)'e', 4, (byte)'t', (byte)'e', (byte)'s', (byte)'t', 0 };
@@ -41,6 +41,8 @@ namespace dnsping.Tests
             new byte[] { 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 192, 0, 2, 1 }.CopyTo(expected, 44);
             Assert.Equal(58, m.Length);
             Assert.Equal(expected, m.GetByteArray());
+            DnsResouceRecord parsed = new DnsMessages(expected).Answers[0];
+            Assert.Equal(("example.test. A IN 60 4 192.0.2.1", 28), (parsed.ToString(), parsed.Length));
         }
 
         [Fact]
@@ -71,9 +73,10 @@ namespace dnsping.Tests
         [Fact]
         public void HeaderFlagBits()
         {
-            DnsHeaderFlags f = new DnsHeaderFlags(0x8583);
+            DnsHeaderFlags f = new DnsHeaderFlags(new byte[] { 0x85, 0x83 });
             Assert.Equal((true, DnsHeader.Opcode.QUERY, true, false, true, true, DnsHeader.Rcode.Name_Error), (f.QR, f.OPCODE, f.AA, f.TC, f.RD, f.RA, f.RCODE));
             Assert.Equal("Flags: 0x8583 => Response QUERY AA - RD RA 0 Name_Error", f.ToString());
+            Assert.Equal(new byte[] { 0x85, 0x83 }, f.GetByteArray());
             DnsHeader h = new DnsHeader(new byte[] { 0x12, 0x34, 0x12, 0x02, 0, 1, 0, 2, 0, 3, 0, 4 });
             Assert.Equal((0x1234, false, DnsHeader.Opcode.STATUS, true, DnsHeader.Rcode.Server_Failure, 2, 3, 4), (h.ID, h.Flags.QR, h.Flags.OPCODE, h.Flags.TC, h.Flags.RCODE, h.AnswerCount, h.AuthorityCount, h.AdditionalCount));
             Assert.Equal(new byte[] { 0, 7, 1, 0, 0, 1, 0, 0, 0, 0, 0, 0 }, Query(RRQTypes.A).Header.GetByteArray());
