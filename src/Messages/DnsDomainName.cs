@@ -25,7 +25,7 @@ namespace dnsping.Messages
         public DnsDomainName()
         {
             // Only the empty root label is added, so ToString prints <ROOT>.
-            this.PrependLabel(new DnsLabel(""));       
+            this.AppendLabel(new DnsLabel(""));       
         }
 
         public DnsDomainName(string domain)
@@ -39,14 +39,14 @@ namespace dnsping.Messages
 
             foreach (string label in labels)
             {
-                this.PrependLabel(label);
+                this.AppendLabel(label);
             }
 
             // A name without a trailing dot still gets its terminating empty label here; for "" or
             // a name ending in "." the split already produced it.
             if ((domain.CompareTo("") != 0) && !domain.EndsWith("."))
             {
-                this.PrependLabel(new DnsLabel(""));
+                this.AppendLabel(new DnsLabel(""));
             }
         }
 
@@ -81,12 +81,11 @@ namespace dnsping.Messages
 
         private static DnsDomainName ReadCompressedDomainName(byte[] full_buffer, ref MemoryStream m, ref BinaryReader br, List<Int32> followed_offsets)
         {
-            byte Compresor = 0;
-            Compresor = br.ReadByte();
+            byte first_byte = br.ReadByte();
 
             // A first byte with both top bits set is a two-byte compression pointer; anything else
             // starts a name written as labels.
-            if ((Compresor & 0xc0) == 0xc0)
+            if ((first_byte & 0xc0) == 0xc0)
             {
                 // Step back so the pointer can be read as one 16-bit value.
                 m.Position -= 1;
@@ -156,13 +155,13 @@ namespace dnsping.Messages
 
             Int32 readed_bytes = 0; // bytes que hemos leido del buffer
 
-            bool r = false;
+            bool end_of_buffer = false;
 
             byte[] lb = new byte[64];
 
             byte label_length = 1;
 
-            while ((label_length != 0) && !r)
+            while ((label_length != 0) && !end_of_buffer)
             {
                 label_length = br.ReadByte();
 
@@ -196,8 +195,6 @@ namespace dnsping.Messages
 
                     this.RealReadedByteFromBuffer = dc.RealReadedByteFromBuffer;
 
-                    dc = null;
-
                     // A pointer always ends a name, so nothing after it belongs to this name.
                     break;
                 }
@@ -214,7 +211,7 @@ namespace dnsping.Messages
                 else
                 {                    
                     br.ReadBytes(label_length).CopyTo(lb, 1);
-                    this.PrependLabel(new DnsLabel(lb));
+                    this.AppendLabel(new DnsLabel(lb));
                     // Clears only the bytes used so the next shorter label does not carry old
                     // bytes.
                     Array.Clear(lb, 0, label_length + 1);
@@ -226,7 +223,7 @@ namespace dnsping.Messages
                     // Stops at the buffer end even when no terminating zero byte was seen.
                     if (readed_bytes >= buffer.Length)
                     {
-                        r = true;
+                        end_of_buffer = true;
                     }
                 }                
             }
@@ -252,10 +249,9 @@ namespace dnsping.Messages
         }
         
         /// <summary>
-        /// Adds at the end of the list despite the name; once the first label is the root, nothing
-        /// more is added.
+        /// Adds at the end of the list; once the first label is the root, nothing more is added.
         /// </summary>
-        private void PrependLabel(DnsLabel lable)
+        private void AppendLabel(DnsLabel label)
         {
             if (this.m_labels == null)
             {
@@ -267,12 +263,12 @@ namespace dnsping.Messages
                 return;
             }
 
-            this.m_labels.Add(lable);
+            this.m_labels.Add(label);
         }
 
-        private void PrependLabel(string label)
+        private void AppendLabel(string label)
         {
-            this.PrependLabel(new DnsLabel(label));
+            this.AppendLabel(new DnsLabel(label));
         }
 
         /// <summary>
@@ -332,8 +328,6 @@ namespace dnsping.Messages
             // Labels are joined with a trailing dot each; empty labels are left out.
             if (this.m_labels.Count > 1)
             {
-                sbDisplay.Remove(0, sbDisplay.Length);
-
                 foreach (DnsLabel l in this.m_labels)
                 {
                     if (l.ToString().Length > 0)
