@@ -64,8 +64,6 @@ namespace dnsping.Messages
 
             this.m_question = new DnsQuestion(mytmp);
 
-            mytmp = null;
-
             // Moves past the question by its uncompressed length.
             m.Position += this.m_question.Length;
 
@@ -79,8 +77,6 @@ namespace dnsping.Messages
                 DnsResouceRecord d = new DnsResouceRecord(rr, buffer);
 
                 this.m_answer.Add(d);
-
-                rr = null;
 
                 // The record's Length decides where the next one starts, so it has to match the
                 // bytes it actually used.
@@ -97,8 +93,6 @@ namespace dnsping.Messages
 
                 this.m_authority.Add(d);
 
-                rr = null;
-
                 m.Position += d.Length;
             }
 
@@ -111,8 +105,6 @@ namespace dnsping.Messages
                 DnsResouceRecord d = new DnsResouceRecord(rr, buffer);
 
                 this.m_additional.Add(d);
-
-                rr = null;
 
                 m.Position += d.Length;
             }

@@ -44,18 +44,14 @@ namespace dnsping.Messages
 			m_dn = new DnsDomainName(bb, full_buffer);
 			br.Close();
 			ms.Close();
-			bb = null;
 		}
 		public DnsRDataMX(byte[] full_buffer, ref MemoryStream ms, ref BinaryReader br ) { 
-			int len = 0;
-			byte[] bb = null;
 			m_preference = IPAddress.NetworkToHostOrder(br.ReadInt16());
 			// Everything left in the stream is taken as the name, not just RDLENGTH bytes, so the
 			// stream is left at its end.
-			len = (int)ms.Length - (int)ms.Position;
-			bb = br.ReadBytes( len );
+			int len = (int)ms.Length - (int)ms.Position;
+			byte[] bb = br.ReadBytes( len );
 			m_dn = new DnsDomainName( bb, full_buffer );
-			bb = null;
 		}
 
 		public override byte[] GetByteArray()

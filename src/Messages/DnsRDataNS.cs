@@ -30,9 +30,7 @@ namespace dnsping.Messages
         {
             int length = (int)m.Length - (int)m.Position;
 
-            byte[] buffer = new byte[length];
-
-            buffer = br.ReadBytes(length);
+            byte[] buffer = br.ReadBytes(length);
 
             this.m_dn = new DnsDomainName(buffer, full_buffer);
         }

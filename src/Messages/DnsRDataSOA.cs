@@ -80,8 +80,6 @@ namespace dnsping.Messages
 
             m.Position += this.m_rname.RealReadedByteFromBuffer;
 
-            tmp_buffer = null;
-
             // Five 32-bit fields follow both names.
             this.m_serial = IPAddress.NetworkToHostOrder(br.ReadInt32());
             this.m_refresh_zone_interval = IPAddress.NetworkToHostOrder(br.ReadInt32());
@@ -100,9 +98,7 @@ namespace dnsping.Messages
         {
             int length = (int)m.Length - (int)m.Position;
 
-            byte[] buffer = new byte[length];
-
-            buffer = br.ReadBytes(length);
+            byte[] buffer = br.ReadBytes(length);
 
             this.DnsRDataSOAHelper(buffer, full_buffer);
         }

@@ -56,9 +56,6 @@ namespace dnsping.Messages
 			bs.Close();
 			ms.Close();
 
-			byteDn = null;
-			byteRData = null;
-
 			return buffer;
 		}
 

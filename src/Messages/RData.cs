@@ -74,8 +74,7 @@ namespace dnsping.Messages
 		public DnsRDataTXT(ref MemoryStream m, ref BinaryReader br)
 		{
 			int count = Convert.ToInt32(m.Length - m.Position);
-			byte[] buffer = new byte[count];
-			buffer = br.ReadBytes(count);
+			byte[] buffer = br.ReadBytes(count);
 			m_text = new DnsLabel(buffer);
 		}
 
@@ -129,8 +128,7 @@ namespace dnsping.Messages
 		public DnsRDataCNAME(byte[] full_buffer, ref MemoryStream m, ref BinaryReader br)
 		{
 			int count = Convert.ToInt32(m.Length - m.Position);
-			byte[] buffer = new byte[count];
-			buffer = br.ReadBytes(count);
+			byte[] buffer = br.ReadBytes(count);
 			m_dn = new DnsDomainName(buffer, full_buffer);
 		}
 		public override byte[] GetByteArray()
@@ -191,8 +189,7 @@ namespace dnsping.Messages
 		/// </summary>
 		public static DnsLabel ReadCompressedLabel(byte[] full_buffer, ref MemoryStream m, ref BinaryReader br)
 		{
-			byte pc = 0;
-			pc = br.ReadByte();
+			byte pc = br.ReadByte();
 			// Es una etiqueta comprimida
 			if ((pc & 0xC0) == 0xC0)
 			{
@@ -200,9 +197,8 @@ namespace dnsping.Messages
 				m.Position -= 1;
 				// Example: bytes C0 0C read as 0xC00C. Clearing the top two bits gives offset 12,
 				// which points just past the 12-byte header.
-				short pos = 0;
 				// Sacamos la posición a la que apuntan
-				pos = IPAddress.NetworkToHostOrder(br.ReadInt16());
+				short pos = IPAddress.NetworkToHostOrder(br.ReadInt16());
 				// Quitamos la marca de compresión
 				pos = (short)(pos ^ 0xC000);
 				if (pos < 0 || pos >= full_buffer.Length)
@@ -249,7 +245,6 @@ namespace dnsping.Messages
 			MemoryStream m = new MemoryStream(buffer);
 			BinaryReader br = new BinaryReader(m);
 			m_length = br.ReadByte();
-			m_bLabel = new byte[m_length];
 			m_bLabel = br.ReadBytes(m_length);
 			br.Close();
 			m.Close();
@@ -312,8 +307,7 @@ namespace dnsping.Messages
 		public DnsRDataPTR(byte[] full_buffer, ref MemoryStream m, ref BinaryReader br)
 		{
 			int count = Convert.ToInt32(m.Length - m.Position);
-			byte[] buffer = new byte[count];
-			buffer = br.ReadBytes(count);
+			byte[] buffer = br.ReadBytes(count);
 			m_dn = new DnsDomainName(buffer, full_buffer);
 		}
 		public override byte[] GetByteArray()
