@@ -40,7 +40,7 @@ namespace dnsping
             MyApp.DefinirAndProcesarOpciones(op, args, MyApp);
 
             // Exactly two arguments are needed: the domain name and the name server.
-            if ((MyApp.m_unhandled_params.Count != 2) || (MyApp.m_unhandled_params.Count == 0))
+            if (MyApp.m_unhandled_params.Count != 2)
             {
                 Console.WriteLine("Incorrect parameter count (too few or too many)\n");
                 Console.WriteLine("Use:\n\tdnsping [options] domain_name name_server_ip");

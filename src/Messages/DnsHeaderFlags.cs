@@ -51,7 +51,7 @@ namespace dnsping.Messages
 		/// </summary>
 		public DnsHeaderFlags(UInt16 flags)
 		{
-			m_BitVector = new BitVector32((int)flags);
+			m_BitVector = new BitVector32(flags);
 			CrearSecciones();
 		}
 
@@ -69,7 +69,7 @@ namespace dnsping.Messages
 			br.Close();
 			m.Close();
 
-			m_BitVector = new BitVector32((int)value);
+			m_BitVector = new BitVector32(value);
 			CrearSecciones();
 		}
 
@@ -246,7 +246,7 @@ namespace dnsping.Messages
 			}
 			set
 			{
-				m_BitVector[m_z] = (int)value;
+				m_BitVector[m_z] = value;
 			}
 		}
 

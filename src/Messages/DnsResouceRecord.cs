@@ -31,8 +31,8 @@ namespace dnsping.Messages
 			m_dn_len = m_dn.Length;
 			// The casts keep only the low 16 bits, matching the 2-octet type and class fields on
 			// the wire.
-			m_type = (RRTypes) ( Int16 )( int )rrt;
-			m_class = (RRClass )( Int16 )( int ) rrc;
+			m_type = (RRTypes) ( Int16 )rrt;
+			m_class = (RRClass )( Int16 ) rrc;
 			m_ttl = ttl;
 			m_rdlength = rdlength;
 			m_rdata = rdata;
