@@ -76,7 +76,7 @@ namespace dnsping.Messages
 
 		public byte[] GetByteArray()
 		{
-			byte[] buffer = new byte[12];
+			byte[] buffer = new byte[Length];
 			MemoryStream m = new MemoryStream(buffer);
 			BinaryWriter bw = new BinaryWriter(m);
 

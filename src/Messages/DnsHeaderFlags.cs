@@ -31,7 +31,7 @@ namespace dnsping.Messages
 
 		public byte[] GetByteArray()
 		{
-			byte[] buffer = new byte[2];
+			byte[] buffer = new byte[Length];
 			MemoryStream m = new MemoryStream(buffer);
 			BinaryWriter bw = new BinaryWriter(m);
 
