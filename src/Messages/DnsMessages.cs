@@ -58,11 +58,11 @@ namespace dnsping.Messages
             }
 
             // The question is parsed from a copy starting right after the header.
-            byte[] mytmp = new byte[buffer.Length - m.Position];
+            byte[] question_buffer = new byte[buffer.Length - m.Position];
 
-            Array.Copy(buffer, m.Position, mytmp, 0, mytmp.Length);
+            Array.Copy(buffer, m.Position, question_buffer, 0, question_buffer.Length);
 
-            this.m_question = new DnsQuestion(mytmp);
+            this.m_question = new DnsQuestion(question_buffer);
 
             // Moves past the question by its uncompressed length.
             m.Position += this.m_question.Length;
